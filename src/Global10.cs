@@ -11,7 +11,7 @@ namespace ParseComplexTester
         /// Patterns paired by index with vSubstituteBy, so the two arrays must be edited together;
         /// entries beginning with a backslash are escaped regex text, suggesting regex matching.
         /// </summary>
-        public static string[] vSubstitute = new[] { "\\[", "\\]", "\\{", "\\}", ":", "÷", "–", Conversions.ToString(Strings.Chr(188)), Conversions.ToString(Strings.Chr(189)), Conversions.ToString(Strings.Chr(190)), Conversions.ToString(Strings.Chr(178)), Conversions.ToString(Strings.Chr(179)), "−", "π", "〖", "〗", "⅞", "\u0006", "П", "⁹", "⁸", "⁷", "⁶", "⁵", "⁴", "³", "²", "¹", "°", "·", "−", "×", "arcsin", "arccos", "arctan", "\\*\\*", "arccot", "arccsc", "arcsec", "√", "&culture\\s*(?<cult>[\\-a-z0-9]+)" };
+        public static string[] vSubstitute = new[] { "\\[", "\\]", "\\{", "\\}", ":", "÷", "–", Conversions.ToString(Strings.ChrW(188)), Conversions.ToString(Strings.ChrW(189)), Conversions.ToString(Strings.ChrW(190)), Conversions.ToString(Strings.ChrW(178)), Conversions.ToString(Strings.ChrW(179)), "−", "π", "〖", "〗", "⅞", "\u0006", "П", "⁹", "⁸", "⁷", "⁶", "⁵", "⁴", "³", "²", "¹", "°", "·", "−", "×", "arcsin", "arccos", "arctan", "\\*\\*", "arccot", "arccsc", "arcsec", "√", "&culture\\s*(?<cult>[\\-a-z0-9]+)" };
         /// <summary>
         /// Fraction replacements are wrapped in parentheses so that, for example, a following ^2
         /// applies to the whole (1/2) rather than only its denominator.

@@ -91,7 +91,7 @@ namespace ParseComplexTester
             // Character 160 is a non-breaking space, which some cultures use as the group
             // separator. The pattern then also accepts an ordinary space, because typed input
             // usually holds plain spaces.
-            if (Strings.Asc(sep1) == 160) // ¡¡ Espacio de no separación !!
+            if (Strings.AscW(sep1) == 160) // ¡¡ Espacio de no separación !!
                 sep1 = @"( |" + sep1 + ")";
             else
                 sep1 = @"\" + sep1;
