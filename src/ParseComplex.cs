@@ -31,6 +31,7 @@ namespace ParseComplexTester
         private int LP;
         private int RP;
         public Dictionary<string, Complex> vars = new Dictionary<string, Complex>();
+        private Dictionary<string, Complex> curVars;
         private string _signoDecimal;
 
         public const double degree2Radians = Math.PI / 180d;
@@ -119,7 +120,7 @@ namespace ParseComplexTester
             var sVars =  @"(?<vars>[_a-zA-Z]\w*)+";
             // Catch-all group for any leftover character. Token() turns an "any" match into a
             // syntax error that names the position.
-            var sAny =  @"(?<any>[^\s←\,\.])+|(?<any>\,|\.)+";
+            var sAny =  @"(?<any>[^\s←\,\.\e])+|(?<any>\,|\.)+";
             // Evaluate(string) appends the ESC character "\x1b" to the input. This group matches
             // it, so every token list ends with a sentinel and Advance() never has to check bounds
             // before the end.
@@ -143,6 +144,7 @@ namespace ParseComplexTester
                 iC = 0;
                 LP = 0;
                 RP = 0;
+                curVars = vars;
                 // All parser state is reset for each call. The token array mc must already be
                 // filled by Evaluate(string).
                 m = mc[0];
@@ -176,7 +178,7 @@ namespace ParseComplexTester
                 expression = ReSubstitute.Replace(expression, Substitute);
                 mc1 = ReTot.Matches(expression + "\x1b");
                 // Copying into a plain array lets InsertOptor() and ChangePattern() resize it and
-                // insert tokens. mc1 keeps the original matches, which errorAt() uses.
+                // insert tokens. mc1 keeps the original matches.
                 mc = new Match[mc1.Count-1 + 1];
                 mc1.CopyTo(mc, 0);
                 return Evaluate(vars);
@@ -210,13 +212,17 @@ namespace ParseComplexTester
                         CultureInfo = new CultureInfo(ms.Groups["cult"].Value);
                         return "";
                     }
+                    // ReSubstitute matches ignoring case, so "ARCSIN" or "Π" is found lower-cased.
+                    if (iU == -1)
+                        iU = Array.IndexOf(Global10.vSubstitute, sU);
                 }
             }
             catch (Exception ex)
             {
                 throw ex;
             }
-            // If no branch finds the value, iU stays -1 and the array index throws.
+            // The lookups above find every table entry written in lower case or without case;
+            // only another case of an upper-case entry, such as "п" for "П", leaves iU at -1.
             return Global10.vSubstituteBy[iU];
         }
 
@@ -357,7 +363,7 @@ namespace ParseComplexTester
                 while (m.Groups["mode"].Success)
                 {
                     if (m.Groups["dec"].Success)
-                        Global10.nDec = int.Parse(m.Groups["dec"].Value);
+                        decimals = int.Parse(m.Groups["dec"].Value);
                     else
                     {
                         fn = Strings.LCase(m.Value);
@@ -464,9 +470,9 @@ namespace ParseComplexTester
                     }
 
                     Advance();
-                    // Implicit multiplication after a number: "2x", "3i" and "2(4)" become 2*x,
-                    // 3*i and 2*(4).
-                    if ( m.Groups["vars"].Success || Strings.InStr( Imaginary + "(", m.Value ) != 0 )
+                    // Implicit multiplication after a number: "2x", "3i", "2(4)" and "2sin(x)"
+                    // become 2*x, 3*i, 2*(4) and 2*sin(x).
+                    if ( m.Groups["vars"].Success || Strings.InStr( Imaginary + "(", m.Value ) != 0 || m.Groups["fn"].Success )
                         InsertOptor( "*" );
                 }
                 else
@@ -481,7 +487,7 @@ namespace ParseComplexTester
                             {
                                 // An unknown variable makes the dictionary lookup throw. The error
                                 // message then has the marked position appended.
-                                cjoA = new Complex(vars[m.Value]);
+                                cjoA = new Complex(curVars[m.Value]);
                             }
                             catch (Exception ex)
                             {
@@ -496,7 +502,7 @@ namespace ParseComplexTester
                     {
                         if (m.Value == "e")
                             cjoA = new Complex(Math.E);
-                        else if (m.Value == "pi")
+                        else if (Strings.LCase(m.Value) == "pi")
                             cjoA = new Complex(Math.PI);
                         Advance();
                         isOperand = true;
@@ -548,8 +554,10 @@ namespace ParseComplexTester
                             if (mNum != Math.Floor(mNum))
                                 throw new Exception(string.Format(Msg10.get_Num(5L), errorAt(iC)));
                             // Postfix factorial, for non-negative integer reals only. For 5: mNum
-                            // starts at 5 and is multiplied by 4, 3 and 2, giving 120. 0 and 1
-                            // skip the loop and stay as they are.
+                            // starts at 5 and is multiplied by 4, 3 and 2, giving 120. 0! is 1,
+                            // and 1 skips the loop and stays as it is.
+                            if (mNum == 0d)
+                                mNum = 1d;
                             int iEnd = (int)Math.Round(mNum - 1d);
                             for (int L1 = iEnd, loopTo1 = 2; L1 >= loopTo1; L1 += -1)
                                 mNum *= L1;
@@ -657,7 +665,7 @@ namespace ParseComplexTester
             while (m.Groups["mode"].Success)
             {
                 if (m.Groups["dec"].Success)
-                    Global10.nDec = int.Parse(m.Groups["dec"].Value);
+                    decimals = int.Parse(m.Groups["dec"].Value);
                 else
                 {
                     fn = Strings.LCase(m.Value);
@@ -755,9 +763,9 @@ namespace ParseComplexTester
         }
 
         /// <summary>
-        /// Rebuilds the input from mc1 and puts brackets around token iErr. The last match, which
-        /// is the sentinel, is left out. mc1 holds the original tokens, so after inserts or
-        /// re-tokenizing the index may point at a different token.
+        /// Rebuilds the input from mc and puts brackets around token iErr. The last match, which
+        /// is the sentinel, is left out. mc holds the tokens as parsed, inserted operators
+        /// included, so the brackets stand on the token that failed.
         /// </summary>
         private string errorAt(int iErr)
         {
@@ -767,11 +775,11 @@ namespace ParseComplexTester
                 int i;
                 var loopTo = iErr - 1;
                 for (i = 0; i <= loopTo; i++)
-                    errAt += mc1[i].ToString();
-                errAt += " [ " + mc1[i] + " ] ";
-                var loopTo1 = mc1.Count - 2;
+                    errAt += mc[i].ToString();
+                errAt += " [ " + mc[i] + " ] ";
+                var loopTo1 = mc.Count() - 2;
                 for (i = i + 1; i <= loopTo1; i++)
-                    errAt += mc1[i].ToString();
+                    errAt += mc[i].ToString();
             }
             catch (Exception ex)
             {
@@ -788,12 +796,14 @@ namespace ParseComplexTester
             {
                 fn = Strings.LCase(fn);
                 bool unDefined = false;
-                // Degree and gradian modes scale the argument to radians before every function,
-                // including the non-trigonometric ones such as sqrt, ln and abs. For example, in
-                // degree mode 180 becomes pi.
-                if (Global10.angleMode == Global10.AngleModes.degree)
+                // Degree and gradian modes are the unit of angles only: the argument of sin, cos,
+                // tan, cot, sec and csc is scaled to radians (in degree mode 180 becomes pi), and
+                // the result of asin, acos, atan, acot, acsc and asec is given in that unit.
+                bool isTrig = Regex.IsMatch(fn, "^(sin|cos|tan|cot|sec|csc)$");
+                bool isArcTrig = Regex.IsMatch(fn, "^a(sin|cos|tan|cot|sec|csc)$");
+                if (isTrig && Global10.angleMode == Global10.AngleModes.degree)
                     cjoA *= new Complex(degree2Radians);
-                else if (Global10.angleMode == Global10.AngleModes.gradian)
+                else if (isTrig && Global10.angleMode == Global10.AngleModes.gradian)
                     cjoA *= new Complex(centesimal2Rad);
                 // Dispatch uses the name length first, then the name. A name from sImFn with no
                 // case here, such as "arg" is not in sImFn, returns null.
@@ -1096,6 +1106,10 @@ namespace ParseComplexTester
                         }
                 }
 
+                if (isArcTrig && Global10.angleMode == Global10.AngleModes.degree)
+                    result *= new Complex(1d / degree2Radians);
+                else if (isArcTrig && Global10.angleMode == Global10.AngleModes.gradian)
+                    result *= new Complex(1d / centesimal2Rad);
                 if (unDefined)
                     throw new ArgumentOutOfRangeException(); // "Undefined"
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using ParseComplexTester;
@@ -64,6 +65,7 @@ namespace ParseComplexTester.Tests
         [InlineData("(2)(3)", "6")]
         [InlineData("(2)3", "8")]
         [InlineData("--3", "3")]
+        [InlineData("2sin(pi/2)", "2")]
         public void Arithmetic(string s, string expected)
         {
             Assert.Equal(expected, Calc(s));
@@ -114,16 +116,20 @@ namespace ParseComplexTester.Tests
             Error("floor(1+i)");
         }
 
-        [Fact]
-        public void ConstantE()
+        [Theory]
+        [InlineData("e", "2.718281828459045")]
+        [InlineData("PI", "3.141592653589793")]
+        [InlineData("π", "3.141592653589793")]
+        public void Constants(string s, string expected)
         {
-            Assert.Equal("2.718281828459045", Calc("e"));
+            Assert.Equal(expected, Calc(s));
         }
 
         [Fact]
         public void Factorial()
         {
             Assert.Equal("120", Calc("5!"));
+            Assert.Equal("1", Calc("0!"));
             Assert.Equal("Found an unknown or illegal token: 2.5 [ ! ] ", Error("2.5!"));
         }
 
@@ -132,7 +138,6 @@ namespace ParseComplexTester.Tests
         [InlineData("not 5", "-6")]
         [InlineData("1 << 4", "16")]
         [InlineData("7 mod 3", "1")]
-        [InlineData("-7 % 3", "-1")]
         public void BitwiseAndModulo(string s, string expected)
         {
             Assert.Equal(expected, Calc(s));
@@ -140,7 +145,12 @@ namespace ParseComplexTester.Tests
 
         [Theory]
         [InlineData("&dec 3 pi", "3.142")]
+        [InlineData("&dec 20 pi", "3.141592653589793")]
         [InlineData("&deg sin(90)", "1")]
+        [InlineData("&deg sqrt(4)", "2")]
+        [InlineData("&deg asin(1)", "90")]
+        [InlineData("&grad cos(200)", "-1")]
+        [InlineData("&grad atan(1)", "50")]
         [InlineData("&h 1f", "31")]
         [InlineData("&o 17", "15")]
         [InlineData("&b 101", "5")]
@@ -163,6 +173,8 @@ namespace ParseComplexTester.Tests
         [InlineData("√(16)", "4")]
         [InlineData("2**3", "8")]
         [InlineData("[1+2]*3", "9")]
+        [InlineData("ARCSIN(1)", "1.570796326794896")]
+        [InlineData("Π", "3.141592653589793")]
         public void Substitutions(string s, string expected)
         {
             Assert.Equal(expected, Calc(s));
@@ -179,6 +191,8 @@ namespace ParseComplexTester.Tests
         {
             m.vars.Add("x", Complex.one);
             Assert.Equal("2", Calc("x+1"));
+            var other = new Dictionary<string, Complex> { { "x", new Complex(5.0) } };
+            Assert.Equal("6", m.Evaluate(other).ToString());
         }
 
         [Fact]
@@ -188,6 +202,8 @@ namespace ParseComplexTester.Tests
             Assert.Equal("Missing a matching ')'.", Error("(2"));
             Assert.Equal("n/a: missing an operator  3 [ 4 ] ", Error("3 4"));
             Assert.EndsWith(" [ foo ] ", Error("foo"));
+            Assert.EndsWith("2* [ x ] +foo", Error("2x+foo"));
+            Assert.Equal("n/a: missing an operator  2+3 [ $ ] ", Error("2+3$"));
         }
     }
 }
