@@ -20,7 +20,7 @@ namespace ParseComplexTester
                 try
                 {
                     Console.WriteLine("Please, type in the expression to calculate (s to exit):");
-                    s = Console.ReadLine();
+                    s = Console.ReadLine() ?? "s";
                     // Ticks are 100 ns units, so the difference converts directly to a TimeSpan.
                     long T = DateTime.Now.Ticks;
                     c = m.Evaluate(s);

@@ -551,7 +551,7 @@ namespace ParseComplexTester
                                 throw new Exception(string.Format(Msg10.get_Num(5L), errorAt(iC)));
 
                             mNum = cjoA.ToDouble();
-                            if (mNum != Math.Floor(mNum))
+                            if (mNum != Math.Floor(mNum) || mNum < 0d)
                                 throw new Exception(string.Format(Msg10.get_Num(5L), errorAt(iC)));
                             // Postfix factorial, for non-negative integer reals only. For 5: mNum
                             // starts at 5 and is multiplied by 4, 3 and 2, giving 120. 0! is 1,
@@ -567,7 +567,7 @@ namespace ParseComplexTester
                         else
                         {
                             var matC = m;
-                            string op = m.Value;
+                            string op = Strings.LCase(m.Value);
                             Advance();
                             double num1 = default;
                             // "not" is unary, so its only operand is the token to the right. The
@@ -584,7 +584,7 @@ namespace ParseComplexTester
                             if (!cjoB1.IsReal)
                                 throw new ArgumentOutOfRangeException();
                             var num2 = cjoB1.pRe.ToDouble;
-                            switch (matC.Value ?? "")
+                            switch (op ?? "")
                             {
                                 case "not":
                                     {

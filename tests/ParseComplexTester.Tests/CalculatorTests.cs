@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Threading.Tasks;
 using ParseComplexTester;
 using Xunit;
 
@@ -35,7 +36,7 @@ namespace ParseComplexTester.Tests
         }
 
         [Fact]
-        public void MainPrintsTheValueAndTheVariablesDemoAndEndsOnS()
+        public void MainPrintsTheValueAndTheVariablesDemoAndEndsOnSOrEndOfInput()
         {
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
@@ -45,6 +46,8 @@ namespace ParseComplexTester.Tests
                 Console.SetIn(new StringReader("2+3\ns\n"));
                 Console.SetOut(output);
                 typeof(ParseComplex).Assembly.EntryPoint.Invoke(null, null);
+                Console.SetIn(new StringReader(""));
+                Assert.True(Task.Run(() => typeof(ParseComplex).Assembly.EntryPoint.Invoke(null, null)).Wait(10000));
             }
             finally
             {
@@ -129,6 +132,7 @@ namespace ParseComplexTester.Tests
             Assert.Equal("120", Calc("5!"));
             Assert.Equal("1", Calc("0!"));
             Assert.Equal("Found an unknown or illegal token: 2.5 [ ! ] ", Error("2.5!"));
+            Assert.Equal("Found an unknown or illegal token: (-3) [ ! ] ", Error("(-3)!"));
         }
 
         [Theory]
@@ -136,6 +140,8 @@ namespace ParseComplexTester.Tests
         [InlineData("not 5", "-6")]
         [InlineData("1 << 4", "16")]
         [InlineData("7 mod 3", "1")]
+        [InlineData("6 AND 3", "2")]
+        [InlineData("NOT 5", "-6")]
         public void BitwiseAndModulo(string s, string expected)
         {
             Assert.Equal(expected, Calc(s));
