@@ -8,7 +8,7 @@ namespace ParseComplexTester
         /// <summary>
         /// Maps an error code to its message text; codes not listed fall back to "Unknown error.".
         /// </summary>
-        public static string get_Num(long i)
+        public static string Num(long i)
         {
             string result;
             switch (i)

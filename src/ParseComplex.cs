@@ -152,11 +152,11 @@ namespace ParseComplexTester
                 // Unbalanced parentheses are reported only here, after a full parse. Token() also
                 // throws earlier when a '(' has no matching ')'.
                 if (LP != RP)
-                    throw new Exception(string.Format(Msg10.get_Num(101L), "'('"));
+                    throw new Exception(string.Format(Msg10.Num(101L), "'('"));
                 // mc ends with the sentinel token. Any index before the last one means the parse
                 // stopped early, so tokens were left over.
                 if (iC + 1 < mc.Count() )
-                    throw new Exception( Msg10.get_Num( 102L ) + " " + errorAt( iC ) );
+                    throw new Exception( Msg10.Num( 102L ) + " " + errorAt( iC ) );
                 return sum;
             }
             catch (Exception ex)
@@ -170,7 +170,7 @@ namespace ParseComplexTester
             try
             {
                 if (expression.Length == 0)
-                    throw new Exception(Msg10.get_Num(100L));
+                    throw new Exception(Msg10.Num(100L));
 
                 // Substitutions run on the raw text before it is tokenized. Substitute() may also
                 // change CultureInfo, which rebuilds ReTot before Matches is called on the next
@@ -437,7 +437,7 @@ namespace ParseComplexTester
                     LP += 1;
                     cjoA = AddSubsMultDiv();
                     if (m.Value != ")")
-                        throw new Exception(string.Format(Msg10.get_Num(101L), "')'"));
+                        throw new Exception(string.Format(Msg10.Num(101L), "')'"));
                     RP += 1;
                     Advance();
                     // Implicit operators after ')': a following number becomes an exponent, as in
@@ -456,13 +456,13 @@ namespace ParseComplexTester
                     if (Global10.curBase == Global10.Base.Decimal)
                     {
                         if (!double.TryParse(m.Value, NumberStyles.Any, CultureInfo, out mNum))
-                            throw new Exception(string.Format(Msg10.get_Num(5L), errorAt(iC)));
+                            throw new Exception(string.Format(Msg10.Num(5L), errorAt(iC)));
                         cjoA = new Complex( mNum);
                     }
                     else
                     {
                         if (TryParseHexDecOctBinBaseNum(m.Value, ref numTmp) == false)
-                            throw new Exception(string.Format(Msg10.get_Num(5L), errorAt(iC)));
+                            throw new Exception(string.Format(Msg10.Num(5L), errorAt(iC)));
                         // Base-converted values come through decimal and double and become a
                         // rational real part with a zero imaginary part.
                         Rational r1 = new Rational( Convert.ToDouble( numTmp ));
@@ -524,7 +524,7 @@ namespace ParseComplexTester
                     }
                     else if (m.Groups["any"].Success)
                     {
-                        var errMsg = string.Format(Msg10.get_Num(5L), errorAt(iC));
+                        var errMsg = string.Format(Msg10.Num(5L), errorAt(iC));
                         throw new Exception(errMsg);
                     }
                 }
@@ -548,11 +548,11 @@ namespace ParseComplexTester
                         if (m.Value == "!")
                         {
                             if (cjoA is null || !cjoA.IsReal)
-                                throw new Exception(string.Format(Msg10.get_Num(5L), errorAt(iC)));
+                                throw new Exception(string.Format(Msg10.Num(5L), errorAt(iC)));
 
                             mNum = cjoA.ToDouble();
                             if (mNum != Math.Floor(mNum) || mNum < 0d)
-                                throw new Exception(string.Format(Msg10.get_Num(5L), errorAt(iC)));
+                                throw new Exception(string.Format(Msg10.Num(5L), errorAt(iC)));
                             // Postfix factorial, for non-negative integer reals only. For 5: mNum
                             // starts at 5 and is multiplied by 4, 3 and 2, giving 120. 0! is 1,
                             // and 1 skips the loop and stays as it is.
@@ -650,7 +650,7 @@ namespace ParseComplexTester
                     // A null operand is an error unless the input has reached the sentinel.
                     if (cjoA is null && m.Value != Convert.ToString('\x1b'))
                     {
-                        var errMsg = string.Format(Msg10.get_Num(5L), errorAt(iC));
+                        var errMsg = string.Format(Msg10.Num(5L), errorAt(iC));
                         throw new Exception(errMsg);
                     }
                 }
