@@ -57,8 +57,7 @@ namespace ParseComplexTester
                     // VB runtime error bookkeeping so Err reflects the exception while it is
                     // printed, then is reset.
                     ProjectData.SetProjectError(ex);
-                    var ex1 = ex;
-                    Console.WriteLine(ex1.Message);
+                    Console.WriteLine(ex.Message);
                     ProjectData.ClearProjectError();
                 }
             }

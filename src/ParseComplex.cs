@@ -87,8 +87,7 @@ namespace ParseComplexTester
         private void Initialize()
         {
             _signoDecimal = CultureInfo.NumberFormat.NumberDecimalSeparator;
-            string separator = CultureInfo.NumberFormat.NumberGroupSeparator;
-            string sep1 = separator;
+            string sep1 = CultureInfo.NumberFormat.NumberGroupSeparator;
             // Character 160 is a non-breaking space, which some cultures use as the group
             // separator. The pattern then also accepts an ordinary space, because typed input
             // usually holds plain spaces.
@@ -179,7 +178,7 @@ namespace ParseComplexTester
                 mc1 = ReTot.Matches(expression + "\x1b");
                 // Copying into a plain array lets InsertOptor() and ChangePattern() resize it and
                 // insert tokens. mc1 keeps the original matches.
-                mc = new Match[mc1.Count-1 + 1];
+                mc = new Match[mc1.Count];
                 mc1.CopyTo(mc, 0);
                 return Evaluate(vars);
             }
@@ -288,7 +287,7 @@ namespace ParseComplexTester
         /// <remarks></remarks>
         private Complex Pow()
         {
-            Complex item; char opPow;
+            Complex item;
             int s = 1;
             try
             {
@@ -296,7 +295,6 @@ namespace ParseComplexTester
                 // Powers are applied left to right in this loop, so 2^3^2 = (2^3)^2 = 64.
                 while (Strings.InStr("^", m.Value, CompareMethod.Binary) != 0)
                 {
-                    opPow = Conversions.ToChar(m.Value);
                     Advance();
                     int sgn = 1;
                     var item1 = Token(ref sgn);
@@ -320,7 +318,7 @@ namespace ParseComplexTester
         /// </summary>
         /// <param name="sOptor"></param>
         /// <remarks></remarks>
-        private void InsertOptor(object sOptor)
+        private void InsertOptor(string sOptor)
         {
             Array.Resize( ref mc, mc.Length + 1 );
             int iE = mc.Count() - 1;
@@ -330,7 +328,7 @@ namespace ParseComplexTester
                 mc[i] = mc[i - 1];
             // The new Match comes from a separate Regex and has only an "op" group. Its Value
             // still equals the operator, which is all the parser reads.
-            m = Regex.Match(Convert.ToString(sOptor), @"(?<op>[*\^])");
+            m = Regex.Match(sOptor, @"(?<op>[*\^])");
             mc[iC] = m;
         }
 
@@ -465,8 +463,7 @@ namespace ParseComplexTester
                             throw new Exception(string.Format(Msg10.Num(5L), errorAt(iC)));
                         // Base-converted values come through decimal and double and become a
                         // rational real part with a zero imaginary part.
-                        Rational r1 = new Rational( Convert.ToDouble( numTmp ));
-                        cjoA = new Complex(r1, new Rational(0d));
+                        cjoA = new Complex(new Rational( Convert.ToDouble( numTmp )), new Rational(0d));
                     }
 
                     Advance();
@@ -566,7 +563,6 @@ namespace ParseComplexTester
                         }
                         else
                         {
-                            var matC = m;
                             string op = Strings.LCase(m.Value);
                             Advance();
                             double num1 = default;
@@ -753,7 +749,7 @@ namespace ParseComplexTester
                 if (Strings.Len(s1) != 0)
                 {
                     mc1 = Regex.Matches(s1, ReTot.ToString());
-                    Array.Resize(ref mc, ( iC + mc1.Count - 1 + 1));
+                    Array.Resize(ref mc, iC + mc1.Count);
                     mc1.CopyTo(mc, iC);
                 }
             }
@@ -1131,7 +1127,6 @@ namespace ParseComplexTester
             string sPattern = "";
             long Base = 10L;
             bool Resultado = false;
-            System.Globalization.NumberStyles NumberFormat = NumberStyles.Integer;
             string dp = CultureInfo.NumberFormat.NumberDecimalSeparator;
             try
             {
@@ -1140,12 +1135,10 @@ namespace ParseComplexTester
                     case Global10.Base.Hexadecimal:
                         sPattern = "[^.0-9abcdef]";
                         Base = 16L;
-                        NumberFormat = NumberStyles.HexNumber;
                         break;
                     case Global10.Base.Decimal:
                         sPattern = "[^.0-9]";
                         Base = 10L;
-                        NumberFormat = NumberStyles.Integer;
                         break;
                     case Global10.Base.Octal:
                         sPattern = "[^.0-7]";
@@ -1192,7 +1185,7 @@ namespace ParseComplexTester
                     // Digits left of the point build the integer part; digits right of it add
                     // fractions. For example, in hex "a.8" is 10 + 8/16 = 10.5.
                     if (i2 < i)
-                        steg = (long)(steg * Base + num);
+                        steg = steg * Base + num;
                     else if (i2 > i)
                         cal += num / Math.Pow(Base, i2 - i);
                 }
