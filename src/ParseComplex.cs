@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 
 using Microsoft.VisualBasic;
@@ -21,7 +20,6 @@ namespace ParseComplexTester
         public readonly string sImFn = "logtwo|logten|acosh|acoth|acsch|asech|asinh|atanh|floor|round|norm|conj|coth|csch|sech|acos|acot|acsc|asec|asin|atan|cosh|sign|sinh|sqrt|tanh|abs|cos|cot|csc|exp|log|sec|sin|sqr|tan|ln|re|im"; // ¡¡¡ The order IS important !!!
         private string sNum;
         private Regex ReNum;
-        private Regex ReFn;
         private Regex ReTot;
         private Regex ReSubstitute;
         private Match m;
@@ -96,7 +94,7 @@ namespace ParseComplexTester
             else
                 sep1 = @"\" + sep1;
             // Set up the regular expressions (Number or Function or Operator)
-            if (Global10.curBase != 0)
+            if (Global10.curBase != Global10.Base.Hexadecimal)
                 sNum = @"(?<num>((\d{1,3}((" + sep1 + @"\d{3})*(?!\d))(\" + _signoDecimal + @"[0-9]+)?)|[\d]{1}[\" + _signoDecimal + @"\d]*)([eE](\s*)[-+]?[0-9]+)?)";
             else
                 sNum = @"(?i)(?<num>\d[.0-9a-fA-F]*(?!nd))(?-i)";
@@ -348,7 +346,7 @@ namespace ParseComplexTester
         /// </summary>
         /// <param name="sign"></param>
         /// <returns></returns>
-        private Complex Token([Optional, DefaultParameterValue(1)] ref int sign)
+        private Complex Token(ref int sign)
         {
             decimal numTmp = default;
             double mNum = default;
@@ -753,7 +751,7 @@ namespace ParseComplexTester
                     mc1.CopyTo(mc, iC);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -777,7 +775,7 @@ namespace ParseComplexTester
                 for (i = i + 1; i <= loopTo1; i++)
                     errAt += mc[i].ToString();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                
             }
@@ -801,8 +799,8 @@ namespace ParseComplexTester
                     cjoA *= new Complex(degree2Radians);
                 else if (isTrig && Global10.angleMode == Global10.AngleModes.gradian)
                     cjoA *= new Complex(centesimal2Rad);
-                // Dispatch uses the name length first, then the name. A name from sImFn with no
-                // case here, such as "arg" is not in sImFn, returns null.
+                // Dispatch uses the name length first, then the name. A name with no case here
+                // returns null; "arg" and "mod" have cases but are not in sImFn.
                 switch (Strings.Len(fn))
                 {
                     case 3:
